@@ -88,6 +88,7 @@ namespace SLMessageRemote2
 
                     remoteService = factory.CreateChannel();
                     remoteService.AddClient();
+                    Interlocked.Increment(ref clientCount);
 
                     isConnected = true;
                     System.Diagnostics.Trace.WriteLine(String.Format("SLMessageServer2::ConnectTCP to '{0}' was connected succesfully", address));
@@ -124,6 +125,7 @@ namespace SLMessageRemote2
 
                     remoteService = factory.CreateChannel();
                     remoteService.AddClient();
+                    Interlocked.Increment(ref clientCount);
 
                     isConnected = true;
                     System.Diagnostics.Trace.WriteLine(String.Format("SLMessageServer2::ConnectHTTP to '{0}' was connected succesfully", address));

@@ -37,6 +37,27 @@ namespace SLMessageRemote2
 
         #endregion
 
+        #region private functions
+
+        // The class registered for a CLSID: one loaded in this process where there is one
+        // (where there is no COM, a COM server's class is found that way), else COM's.
+        private static Type GetTypeFromCLSID(Guid clsid)
+        {
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                try
+                {
+                    foreach (Type type in assembly.GetTypes())
+                        if (type.IsClass && !type.IsImport && type.GUID == clsid)
+                            return type;
+                }
+                catch { }
+            }
+            return Type.GetTypeFromCLSID(clsid);
+        }
+
+        #endregion
+
         #region public functions
 
         public int RemoteCount { get { return remoteCount; } }
@@ -168,6 +189,7 @@ namespace SLMessageRemote2
             }
 
             RemoteServiceWrapper add = new RemoteServiceWrapper(server, this.tcpPort, this.httpPort);
+            add.Connect();
             remoteServicesLock.AcquireWriterLock(-1);
             try
             {
@@ -344,7 +366,7 @@ namespace SLMessageRemote2
 
                 Guid CLSID_SLRemoteSecurity = new Guid("F392FA1B-1348-4AAD-8A0E-F1B0FFE6A893");
 
-                Type type = Type.GetTypeFromCLSID(CLSID_SLRemoteSecurity);
+                Type type = GetTypeFromCLSID(CLSID_SLRemoteSecurity);
                 pObject = Activator.CreateInstance(type);
 
                 ISLRemoteSecurity checkCCM = pObject as ISLRemoteSecurity;
@@ -356,7 +378,7 @@ namespace SLMessageRemote2
             catch { }
             finally
             {
-                if (pObject != null) Marshal.ReleaseComObject(pObject);
+                if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
             return HR.S_OK;
@@ -371,7 +393,7 @@ namespace SLMessageRemote2
             {
                 Guid CLSID_SLRemoteSecurity = new Guid("F392FA1B-1348-4AAD-8A0E-F1B0FFE6A893");
 
-                Type type = Type.GetTypeFromCLSID(CLSID_SLRemoteSecurity);
+                Type type = GetTypeFromCLSID(CLSID_SLRemoteSecurity);
                 pObject = Activator.CreateInstance(type);
 
                 ISLFolderManager manager = pObject as ISLFolderManager;
@@ -384,7 +406,7 @@ namespace SLMessageRemote2
             catch { }
             finally
             {
-                if (pObject != null) Marshal.ReleaseComObject(pObject);
+                if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
             return HR.S_OK;
@@ -399,7 +421,7 @@ namespace SLMessageRemote2
             {
                 Guid CLSID_SLRemoteSecurity = new Guid("F392FA1B-1348-4AAD-8A0E-F1B0FFE6A893");
 
-                Type type = Type.GetTypeFromCLSID(CLSID_SLRemoteSecurity);
+                Type type = GetTypeFromCLSID(CLSID_SLRemoteSecurity);
                 pObject = Activator.CreateInstance(type);
 
                 ISLFolderManager manager = pObject as ISLFolderManager;
@@ -412,7 +434,7 @@ namespace SLMessageRemote2
             catch { }
             finally
             {
-                if (pObject != null) Marshal.ReleaseComObject(pObject);
+                if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
             return HR.S_OK;
@@ -426,7 +448,7 @@ namespace SLMessageRemote2
             {
                 Guid CLSID_SLRemoteSecurity = new Guid("F392FA1B-1348-4AAD-8A0E-F1B0FFE6A893");
 
-                Type type = Type.GetTypeFromCLSID(CLSID_SLRemoteSecurity);
+                Type type = GetTypeFromCLSID(CLSID_SLRemoteSecurity);
                 pObject = Activator.CreateInstance(type);
 
                 ISLFolderManager manager = pObject as ISLFolderManager;
@@ -439,7 +461,7 @@ namespace SLMessageRemote2
             catch { }
             finally
             {
-                if (pObject != null) Marshal.ReleaseComObject(pObject);
+                if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
             return HR.S_OK;
