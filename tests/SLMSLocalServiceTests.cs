@@ -109,6 +109,7 @@ namespace SLMessageRemote2.Tests
             try
             {
                 int count;
+                Assert.Equal(HR.E_FAIL, service.Connect("localhost:41099"));
                 service.Connect("localhost");
                 service.Connect("http://localhost:8071");
                 Assert.Equal(HR.S_OK, service.GetRemotesCount(out count));
@@ -142,6 +143,9 @@ namespace SLMessageRemote2.Tests
                 Assert.Equal("made", list);
                 Assert.Equal(HR.S_OK, service.GetFilesList("localhost", root, "*.txt", out list));
                 Assert.Equal("a.txt", list);
+                Assert.Equal(HR.E_FAIL, service.CreateFolder("localhost", Path.Combine(root, "a.txt", "made")));
+                Assert.Equal(HR.E_FAIL, service.GetFoldersList("localhost", Path.Combine(root, "missing"), out list));
+                Assert.Equal(HR.E_FAIL, service.GetFilesList("localhost", Path.Combine(root, "missing"), "*", out list));
             }
             finally
             {

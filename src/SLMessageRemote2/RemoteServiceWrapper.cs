@@ -230,6 +230,7 @@ namespace SLMessageRemote2
             catch (Exception e)
             {
                 System.Diagnostics.Trace.WriteLine(String.Format("SLMessageServer2::RemoveClient ERROR : {0}", e.Message));
+                return false;
             }
             finally
             {
@@ -323,8 +324,7 @@ namespace SLMessageRemote2
                 if (remoteService == null)
                     return HR.E_FAIL;
 
-                remoteService.GetFoldersList(folderPath, out folderList);
-                return HR.S_OK;
+                return remoteService.GetFoldersList(folderPath, out folderList);
             }
             catch (Exception e)
             {
@@ -359,8 +359,7 @@ namespace SLMessageRemote2
                 if (remoteService == null)
                     return HR.E_FAIL;
 
-                remoteService.GetFilesList(folderPath, fileNameTemplate, out filesList);
-                return HR.S_OK;
+                return remoteService.GetFilesList(folderPath, fileNameTemplate, out filesList);
             }
             catch (Exception e)
             {
@@ -393,8 +392,7 @@ namespace SLMessageRemote2
                 if (remoteService == null)
                     return HR.E_FAIL;
 
-                remoteService.CreateFolder(folderPath);
-                return HR.S_OK;
+                return remoteService.CreateFolder(folderPath);
             }
             catch (Exception e)
             {

@@ -189,7 +189,8 @@ namespace SLMessageRemote2
             }
 
             RemoteServiceWrapper add = new RemoteServiceWrapper(server, this.tcpPort, this.httpPort);
-            add.Connect();
+            if (!add.Connect())
+                return false;
             remoteServicesLock.AcquireWriterLock(-1);
             try
             {
@@ -207,7 +208,7 @@ namespace SLMessageRemote2
         public bool Disconnect(string server)
         {
             RemoteServiceWrapper remove = null;
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireWriterLock(-1);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -222,7 +223,7 @@ namespace SLMessageRemote2
             }
             finally
             {
-                remoteServicesLock.ReleaseReaderLock();
+                remoteServicesLock.ReleaseWriterLock();
             }
 
             if (remove == null)
@@ -409,7 +410,7 @@ namespace SLMessageRemote2
                 if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
-            return HR.S_OK;
+            return HR.E_FAIL;
         }
 
         public int GetFilesList(string folderPath, string fileNameTemplate, out string filesList)
@@ -437,7 +438,7 @@ namespace SLMessageRemote2
                 if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
-            return HR.S_OK;
+            return HR.E_FAIL;
         }
 
         public int CreateFolder(string folderPath)
@@ -464,7 +465,7 @@ namespace SLMessageRemote2
                 if (pObject != null && Marshal.IsComObject(pObject)) Marshal.ReleaseComObject(pObject);
             }
 
-            return HR.S_OK;
+            return HR.E_FAIL;
         }
 
         public int GetFoldersList(string server, string folderPath, out string folderList)

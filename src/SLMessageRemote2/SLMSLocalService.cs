@@ -75,7 +75,7 @@ namespace SLMessageRemote2
             catch
             { }
 
-            return HR.S_OK;
+            return HR.E_FAIL;
         }
 
         public int Disconnect(string server)
