@@ -4,8 +4,8 @@ namespace SLMessageRemote2
     {
         public const int E_FAIL = unchecked((int)0x80004005);
 
-        public const int S_OK = unchecked((int)0);
+        public const int S_OK = 0;
 
-        public const int S_FALSE = unchecked((int)1);
+        public const int S_FALSE = 1;
     }
 }

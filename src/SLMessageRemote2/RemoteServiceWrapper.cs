@@ -252,7 +252,7 @@ namespace SLMessageRemote2
                 if (remoteService == null)
                     return false;
 
-                int retval = remoteService.Receive(out Ok, Message);
+                remoteService.Receive(out Ok, Message);
 
                 return true;
             }

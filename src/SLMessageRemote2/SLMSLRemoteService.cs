@@ -399,10 +399,9 @@ namespace SLMessageRemote2
 
                 ISLFolderManager manager = pObject as ISLFolderManager;
                 
-                int retval = HR.S_OK;
                 manager.GetFoldersList("127.0.0.1", folderPath, out folderList);
 
-                return retval;
+                return HR.S_OK;
             }
             catch { }
             finally
@@ -427,10 +426,9 @@ namespace SLMessageRemote2
 
                 ISLFolderManager manager = pObject as ISLFolderManager;
                 
-                int retval = HR.S_OK;
                 manager.GetFilesList("127.0.0.1", folderPath, fileNameTemplate, out filesList);
 
-                return retval;
+                return HR.S_OK;
             }
             catch { }
             finally
@@ -454,10 +452,9 @@ namespace SLMessageRemote2
 
                 ISLFolderManager manager = pObject as ISLFolderManager;
                 
-                int retval = HR.S_OK;
                 manager.CreateFolder("127.0.0.1", folderPath);
 
-                return retval;
+                return HR.S_OK;
             }
             catch { }
             finally

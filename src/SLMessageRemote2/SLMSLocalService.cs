@@ -148,7 +148,7 @@ namespace SLMessageRemote2
         {
             try
             {
-                return remoteService.CreateFolder(server, folderPath); ;
+                return remoteService.CreateFolder(server, folderPath);
             }
             catch
             { }
