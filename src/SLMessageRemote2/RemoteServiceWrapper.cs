@@ -303,15 +303,15 @@ namespace SLMessageRemote2
             return HR.E_FAIL;
         }
 
-        public int CheckSoftwareId(uint softwareId, out int enebaled)
+        public int CheckSoftwareId(uint softwareId, out int enabled)
         {
-            if (TryCheckSoftwareId(softwareId, out enebaled) == HR.S_OK)
+            if (TryCheckSoftwareId(softwareId, out enabled) == HR.S_OK)
                 return HR.S_OK;
 
             if (!Connect())
                 return HR.E_FAIL;
 
-            return TryCheckSoftwareId(softwareId, out enebaled);
+            return TryCheckSoftwareId(softwareId, out enabled);
         }
 
         private int TryGetFoldersList(string folderPath, out string folderList)

@@ -278,9 +278,9 @@ namespace SLMessageRemote2
             return wrapper.Receive(out Ok, Message);
         }
 
-        public int CheckSoftwareId(string server, uint softwareId, out int enebaled)
+        public int CheckSoftwareId(string server, uint softwareId, out int enabled)
         {
-            enebaled = 0;
+            enabled = 0;
             RemoteServiceWrapper wrapper = null;
             remoteServicesLock.AcquireReaderLock(-1);
             try
@@ -302,7 +302,7 @@ namespace SLMessageRemote2
             if (wrapper == null)
                 return HR.E_FAIL;
             
-            return wrapper.CheckSoftwareId(softwareId, out enebaled);
+            return wrapper.CheckSoftwareId(softwareId, out enabled);
         }
 
         public static bool IsLocalhost(string host)
@@ -468,14 +468,14 @@ namespace SLMessageRemote2
         public int GetFoldersList(string server, string folderPath, out string folderList)
         {
             folderList = String.Empty;
-            RemoteServiceWrapper remove = null;
+            RemoteServiceWrapper wrapper = null;
             remoteServicesLock.AcquireReaderLock(-1);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
                     if (String.Compare(r.Server, server, true) == 0)
                     {
-                        remove = r;
+                        wrapper = r;
                         break;
                     }
             }
@@ -484,23 +484,23 @@ namespace SLMessageRemote2
                 remoteServicesLock.ReleaseReaderLock();
             }
 
-            if (remove == null)
+            if (wrapper == null)
                 return HR.E_FAIL;
 
-            return remove.GetFoldersList(folderPath, out folderList);
+            return wrapper.GetFoldersList(folderPath, out folderList);
         }
 
         public int GetFilesList(string server, string folderPath, string fileNameTemplate, out string filesList)
         {
             filesList = String.Empty;
-            RemoteServiceWrapper remove = null;
+            RemoteServiceWrapper wrapper = null;
             remoteServicesLock.AcquireReaderLock(-1);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
                     if (String.Compare(r.Server, server, true) == 0)
                     {
-                        remove = r;
+                        wrapper = r;
                         break;
                     }
             }
@@ -509,22 +509,22 @@ namespace SLMessageRemote2
                 remoteServicesLock.ReleaseReaderLock();
             }
 
-            if (remove == null)
+            if (wrapper == null)
                 return HR.E_FAIL;
 
-            return remove.GetFilesList(folderPath, fileNameTemplate, out filesList);
+            return wrapper.GetFilesList(folderPath, fileNameTemplate, out filesList);
         }
 
         public int CreateFolder(string server, string folderPath)
         {
-            RemoteServiceWrapper remove = null;
+            RemoteServiceWrapper wrapper = null;
             remoteServicesLock.AcquireReaderLock(-1);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
                     if (String.Compare(r.Server, server, true) == 0)
                     {
-                        remove = r;
+                        wrapper = r;
                         break;
                     }
             }
@@ -533,10 +533,10 @@ namespace SLMessageRemote2
                 remoteServicesLock.ReleaseReaderLock();
             }
 
-            if (remove == null)
+            if (wrapper == null)
                 return HR.E_FAIL;
 
-            return remove.CreateFolder(folderPath);
+            return wrapper.CreateFolder(folderPath);
         }
 
         #endregion
