@@ -42,7 +42,7 @@ namespace SLMessageRemote2
 
         public bool IsConnected()
         {
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if(!isConnected)
@@ -74,7 +74,7 @@ namespace SLMessageRemote2
 
         private bool ConnectTCP(string address)
         {
-            remoteServiceLock.AcquireWriterLock(-1);
+            remoteServiceLock.AcquireWriterLock(Timeout.Infinite);
             try
             {
                 try
@@ -110,7 +110,7 @@ namespace SLMessageRemote2
 
         private bool ConnectHTTP(string address)
         {
-            remoteServiceLock.AcquireWriterLock(-1);
+            remoteServiceLock.AcquireWriterLock(Timeout.Infinite);
             try
             {
                 try
@@ -158,7 +158,7 @@ namespace SLMessageRemote2
 
         public void Disconnect()
         {
-            remoteServiceLock.AcquireWriterLock(-1);
+            remoteServiceLock.AcquireWriterLock(Timeout.Infinite);
             try
             {
                 isConnected = false;
@@ -194,7 +194,7 @@ namespace SLMessageRemote2
 
         public bool AddClient()
         {
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null)
@@ -218,7 +218,7 @@ namespace SLMessageRemote2
 
         public bool RemoveClient()
         {
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null || clientCount <= 0)
@@ -246,7 +246,7 @@ namespace SLMessageRemote2
         private bool TryReceive(out int Ok, byte[] Message)
         {
             Ok = 0;
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null)
@@ -282,7 +282,7 @@ namespace SLMessageRemote2
         private int TryCheckSoftwareId(uint softwareId, out int enabled)
         {
             enabled = 0;
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null)
@@ -318,7 +318,7 @@ namespace SLMessageRemote2
         {
             folderList = String.Empty;
 
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null)
@@ -353,7 +353,7 @@ namespace SLMessageRemote2
         {
             filesList = String.Empty;
 
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null)
@@ -386,7 +386,7 @@ namespace SLMessageRemote2
 
         private int TryCreateFolder(string folderPath)
         {
-            remoteServiceLock.AcquireReaderLock(-1);
+            remoteServiceLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 if (remoteService == null)

@@ -176,7 +176,7 @@ namespace SLMessageRemote2
 
         public bool Connect(string server)
         {
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -191,7 +191,7 @@ namespace SLMessageRemote2
             RemoteServiceWrapper add = new RemoteServiceWrapper(server, this.tcpPort, this.httpPort);
             if (!add.Connect())
                 return false;
-            remoteServicesLock.AcquireWriterLock(-1);
+            remoteServicesLock.AcquireWriterLock(Timeout.Infinite);
             try
             {
                 remoteServices.Add(add);
@@ -208,7 +208,7 @@ namespace SLMessageRemote2
         public bool Disconnect(string server)
         {
             RemoteServiceWrapper remove = null;
-            remoteServicesLock.AcquireWriterLock(-1);
+            remoteServicesLock.AcquireWriterLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -255,7 +255,7 @@ namespace SLMessageRemote2
         {
             Ok = 0;
             RemoteServiceWrapper wrapper = null;
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -282,7 +282,7 @@ namespace SLMessageRemote2
         {
             enabled = 0;
             RemoteServiceWrapper wrapper = null;
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -469,7 +469,7 @@ namespace SLMessageRemote2
         {
             folderList = String.Empty;
             RemoteServiceWrapper wrapper = null;
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -494,7 +494,7 @@ namespace SLMessageRemote2
         {
             filesList = String.Empty;
             RemoteServiceWrapper wrapper = null;
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
@@ -518,7 +518,7 @@ namespace SLMessageRemote2
         public int CreateFolder(string server, string folderPath)
         {
             RemoteServiceWrapper wrapper = null;
-            remoteServicesLock.AcquireReaderLock(-1);
+            remoteServicesLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
                 foreach (RemoteServiceWrapper r in remoteServices)
